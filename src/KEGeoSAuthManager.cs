@@ -69,7 +69,7 @@ public class KEGeoSAuthManager : MonoBehaviour {
 
     }
     public void LoadGameTrial() {
-
+        SceneManager.LoadScene(StartGameLevel, LoadSceneMode.Single);
     }
     public void LoadDeactivateGamePanel() {
         loaderPanel.gameObject.SetActive(false);
