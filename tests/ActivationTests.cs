@@ -1,13 +1,25 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // One class: the engine's state is static, so the tests run one at a time.
 public class ActivationTests
 {
+    static readonly PlayerServer server;
+    static readonly string regUrl;
     readonly string savePath;
+
+    static ActivationTests() {
+        int port = FreePort();
+        server = new PlayerServer(port);
+        _ = server.Serve();
+        regUrl = "http://127.0.0.1:" + port + "/api/Player/Register";
+    }
 
     public ActivationTests() {
         Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
@@ -20,6 +32,18 @@ public class ActivationTests
         KEGeoSAuthManager auth = (KEGeoSAuthManager)ActivationScene.Build(regUrl)[0];
         Engine.Frame();
         return auth;
+    }
+
+    static int FreePort() {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    static void Type(string inputField, string text) {
+        GameObject.Find(inputField).GetComponent<InputField>().text = text;
     }
 
     static string Printed(Action action) {
@@ -72,6 +96,49 @@ public class ActivationTests
         auth.ResponsePanelCard.gameObject.SetActive(true);
         auth.responseCardBackButton();
         Assert.StartsWith("scene=Activation panels=cardAuthMenu,mPesaAuthMenu,GameStartMenuDeactivated ", ActivationScene.State());
+    }
+
+    [Fact]
+    public void MpesaCodeActivatesOnlyWhenPaidAndTheSaveOpensOnlyThisDevice() {
+        StartScene("http://127.0.0.1:" + FreePort() + "/api/Player/Register").AuthorizeCustomer();
+        Assert.Matches("^scene=Activation panels=ResponsePanel,GameStartMenuDeactivated message=\".+ Check your internet connections or Server is down!!\" ", ActivationScene.State());
+
+        KEGeoSAuthManager auth = StartScene(regUrl);
+        Type("InputFieldCnfmCode", "mp 41");
+        Type("InputFieldEmail", "player@example.com");
+        auth.AuthorizeCustomer();
+        Assert.StartsWith("scene=Activation panels=ResponsePanel,GameStartMenuDeactivated message=\"Confirmation code MP41 is not paid.\" ", ActivationScene.State());
+        Assert.False(File.Exists(savePath));
+
+        server.PaidCodes.Add("MP41");
+        auth.AuthorizeCustomer();
+        Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        Nafaka nafaka;
+        using (FileStream save = File.OpenRead(savePath)) {
+            nafaka = Nafaka.ReadFrom(save);
+        }
+        Assert.Equal(("device-1", "player@example.com", "isAuth", 1), (BulaBula.FichuaFichua(nafaka.dvID), BulaBula.FichuaFichua(nafaka.playerEmail), BulaBula.FichuaFichua(nafaka.isAuth), nafaka.gameLevel));
+
+        StartScene();
+        Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        SystemInfo.deviceUniqueIdentifier = "device-2";
+        StartScene();
+        Assert.StartsWith("scene=Activation panels=GameStartMenuDeactivated ", ActivationScene.State());
+    }
+
+    [Fact]
+    public void CardCodeActivatesWhenPaid() {
+        KEGeoSAuthManager auth = StartScene(regUrl);
+        Type("InputFieldCnfmCode", "card7");
+        auth.AuthorizeCardCustomer();
+        Assert.StartsWith("scene=Activation panels=ResponsePanelCard,GameStartMenuDeactivated message=\"Confirmation code CARD7 is not paid.\" ", ActivationScene.State());
+
+        server.PaidCodes.Add("CARD7");
+        auth.AuthorizeCardCustomer();
+        Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
+        using (FileStream save = File.OpenRead(savePath)) {
+            Assert.Equal("device-1@games.example", BulaBula.FichuaFichua(Nafaka.ReadFrom(save).playerEmail));
+        }
     }
 
     [Fact]
