@@ -68,6 +68,7 @@ public static class ActivationScene
             string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             int frames = 1;
             if (words.Length == 0) {
+                // A blank line only runs a frame.
             }
             else if (words[0] == "type") {
                 GameObject.Find(words[1]).GetComponent<InputField>().text = words.Length > 2 ? words[2] : "";
