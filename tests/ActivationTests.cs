@@ -42,6 +42,12 @@ public class ActivationTests
         return port;
     }
 
+    Nafaka ReadSave() {
+        using (FileStream save = File.OpenRead(savePath)) {
+            return Nafaka.ReadFrom(save);
+        }
+    }
+
     static void Type(string inputField, string text) {
         GameObject.Find(inputField).GetComponent<InputField>().text = text;
     }
@@ -113,10 +119,7 @@ public class ActivationTests
         server.PaidCodes.Add("MP41");
         auth.AuthorizeCustomer();
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-        Nafaka nafaka;
-        using (FileStream save = File.OpenRead(savePath)) {
-            nafaka = Nafaka.ReadFrom(save);
-        }
+        Nafaka nafaka = ReadSave();
         Assert.Equal(("device-1", "player@example.com", "isAuth", 1), (BulaBula.FichuaFichua(nafaka.dvID), BulaBula.FichuaFichua(nafaka.playerEmail), BulaBula.FichuaFichua(nafaka.isAuth), nafaka.gameLevel));
 
         StartScene();
@@ -136,9 +139,7 @@ public class ActivationTests
         server.PaidCodes.Add("CARD7");
         auth.AuthorizeCardCustomer();
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
-        using (FileStream save = File.OpenRead(savePath)) {
-            Assert.Equal("device-1@games.example", BulaBula.FichuaFichua(Nafaka.ReadFrom(save).playerEmail));
-        }
+        Assert.Equal("device-1@games.example", BulaBula.FichuaFichua(ReadSave().playerEmail));
     }
 
     [Fact]
