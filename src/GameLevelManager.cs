@@ -21,6 +21,5 @@ public class GameLevelManager : MonoBehaviour {
     public void LoadScene(string name) {
         loaderPanel.gameObject.SetActive(true);
         SceneManager.LoadScene(name);
-        loaderPanel.gameObject.SetActive(false);
     }
 }

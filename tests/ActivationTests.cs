@@ -173,8 +173,10 @@ public class ActivationTests
     [Fact]
     public void GameLevelManagerLoadsALevel() {
         StartScene();
-        GameObject.Find("Managers").GetComponent<GameLevelManager>().LoadScene("Level_2");
+        GameLevelManager levels = GameObject.Find("Managers").GetComponent<GameLevelManager>();
+        levels.LoadScene("Level_2");
         Assert.Equal("Level_2", SceneManager.GetActiveScene().name);
+        Assert.True(levels.loaderPanel.gameObject.activeSelf);
     }
 
     [Fact]
