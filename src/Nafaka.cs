@@ -2,7 +2,7 @@ using System.IO;
 using System;
 
 [Serializable]
-public class Nafaka : object {
+public class Nafaka {
     public string dvID { get; set; }
     public string playerEmail { get; set; }
     public string isAuth { get; set; }
