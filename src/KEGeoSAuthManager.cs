@@ -41,8 +41,7 @@ public class KEGeoSAuthManager : MonoBehaviour {
             Nafaka nafaka = Nafaka.ReadFrom(fileStream);
             fileStream.Close();
             if (nafaka != null && BulaBula.FichuaFichua(nafaka.isAuth).Equals("isAuth")) {
-                string dvcIdRead = SystemInfo.deviceUniqueIdentifier;
-                if (BulaBula.FichuaFichua(nafaka.dvID).Equals(dvcIdRead)) {
+                if (BulaBula.FichuaFichua(nafaka.dvID).Equals(SystemInfo.deviceUniqueIdentifier)) {
                     SceneManager.LoadScene("MainScene", LoadSceneMode.Single);
                 }
                 else {
@@ -159,8 +158,7 @@ public class KEGeoSAuthManager : MonoBehaviour {
         mPesaInfoPanel.gameObject.SetActive(true);
     }
     public void OpenWebPay(bool clicked) {
-        string url = ChargeUrl;
-        Application.OpenURL(url);
+        Application.OpenURL(ChargeUrl);
     }
     public void OpenWebDemo(bool clicked) {
         Application.OpenURL("https://www.youtube.com/watch?v=CshMWwvOwXU&");
@@ -211,9 +209,9 @@ public class KEGeoSAuthManager : MonoBehaviour {
         //Device info
         dvcId = SystemInfo.deviceUniqueIdentifier;
         string dvcTyp = SystemInfo.deviceType.ToString();
-        string dvcModel = SystemInfo.deviceModel.ToString();
+        string dvcModel = SystemInfo.deviceModel;
         string dvcMemory = SystemInfo.systemMemorySize.ToString();
-        string dvcOsVr = SystemInfo.operatingSystem.ToString();
+        string dvcOsVr = SystemInfo.operatingSystem;
         string dvcIsAcc = SystemInfo.supportsAccelerometer.ToString();
         string dt = System.DateTime.Now.ToString();
         // Create a form object for sending data to the server
@@ -292,9 +290,9 @@ public class KEGeoSAuthManager : MonoBehaviour {
         //Device info
         dvcId = SystemInfo.deviceUniqueIdentifier;
         string dvcTyp = SystemInfo.deviceType.ToString();
-        string dvcModel = SystemInfo.deviceModel.ToString();
+        string dvcModel = SystemInfo.deviceModel;
         string dvcMemory = SystemInfo.systemMemorySize.ToString();
-        string dvcOsVr = SystemInfo.operatingSystem.ToString();
+        string dvcOsVr = SystemInfo.operatingSystem;
         string dvcIsAcc = SystemInfo.supportsAccelerometer.ToString();
         string dt = System.DateTime.Now.ToString();
 
