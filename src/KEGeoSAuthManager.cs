@@ -201,8 +201,8 @@ public class KEGeoSAuthManager : MonoBehaviour {
         GameObject InputFCnfmCode = GameObject.Find("InputFieldCnfmCode");
         InputField InputFCnfmCodeField = InputFCnfmCode.GetComponent<InputField>();
         GameObject InputEmail = GameObject.Find("InputFieldEmail");
-        InputField InputEmaillField = InputEmail.GetComponent<InputField>();
-        CustomerEmail = InputEmaillField.text;
+        InputField InputEmailField = InputEmail.GetComponent<InputField>();
+        CustomerEmail = InputEmailField.text;
         string[] months_names = new string[] { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
         int thisMonth = System.DateTime.Now.Month;
         string yr = System.DateTime.Now.Year.ToString();
